@@ -16,7 +16,7 @@ namespace Dorrevio.Service.BillingTriggers
             HelpText = "Billing date. ISO 8601 format. Default today. YYYY-mm-dd.")]
         public string? BillingDate { get; set; }
 
-        [Option('c', "conf", Required = false, HelpText = "Configuration file path (default ~/.config/cbu/qbilling.yaml).")]
+        [Option('c', "conf", Required = false, HelpText = "Configuration file path (default ~/.config/cbu/queuebilling.yaml).")]
         public string? ConfigName { get; set; }
 
         [Option('i', "interactive", Default = false, Required = false,

@@ -1,0 +1,7 @@
+namespace Dorrevio.Net.Models.Billing
+{
+    public enum BillingEventTriggers
+    {
+        AGENT_ACTIVE
+    }
+}
