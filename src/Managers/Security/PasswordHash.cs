@@ -7,6 +7,7 @@ namespace Dorrevio.Net.Managers.Security
     {
         /// <summary>
         /// Lower-case hex SHA-256 of the UTF-8 password, as AppUser.PasswordHash holds it.
+        /// Unsalted because the stored rows are: this program only reads AppUser, never writes it.
         /// </summary>
         public static string Compute(string password)
         {
