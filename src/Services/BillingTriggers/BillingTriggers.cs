@@ -32,8 +32,6 @@ namespace Dorrevio.Service.BillingTriggers
         {
             using var scope = new ScopeLog();
 
-            Action<MachineAgent, BillingEventTriggers, DateTime?> RaiseLicenseBillingEvent =
-                Dorrevio.Net.Billing.BillingManager.RaiseLicenseBillingEvent;
             DorrevioUtil.RetryOnException(AuthenticateServiceUser);
 
             // Output configuration
@@ -41,8 +39,7 @@ namespace Dorrevio.Service.BillingTriggers
 
             // Scan all public and dedicated agent
             log.Info("Scanning configured agents");
-            List<MachineAgent> agents = null;
-            agents = DorrevioUtil.Retry<List<MachineAgent>>(() => AgentManager.GetMachineAgentsWithConfigurations());
+            List<MachineAgent> agents = DorrevioUtil.Retry<List<MachineAgent>>(() => AgentManager.GetMachineAgentsWithConfigurations());
 
             log.Info($"Found {agents.Count} billable agents");
             if (mode == RunMode.Interactive)
@@ -54,7 +51,7 @@ namespace Dorrevio.Service.BillingTriggers
                 }
                 else
                 {
-                    string msg = "User didn\'t confirm; aborting";
+                    string msg = "User didn't confirm; aborting";
                     log.Info(msg);
                     Console.Error.WriteLine(msg);
                     Environment.Exit(1);
@@ -88,7 +85,7 @@ namespace Dorrevio.Service.BillingTriggers
                     log.Info($"{count} {addr}");
 
                     RaiseLicenseBillingEvent(agent,
-                    Dorrevio.Net.Models.Billing.BillingEventTriggers.AGENT_ACTIVE,
+                    BillingEventTriggers.AGENT_ACTIVE,
                     _billingDate);
                 }
                 queuedByDC[agent.Datacenter]++;
