@@ -19,9 +19,7 @@ namespace Dorrevio.Net.Managers.BillingTriggers
 
                 int totalAgents = agentTotals.Values.Sum();
                 int totalEvents = eventTotals.Values.Sum();
-                string dcName = String.Empty;
-
-                dcName = YamlConfManager.GetScalarValue("appSetting", "WhereAmI");
+                string dcName = YamlConfManager.GetScalarValue("appSetting", "WhereAmI");
 
                 if (totalAgents == 0 || totalEvents == 0)
                     msg.Subject = String.Format("ALERT: BillingTriggers Did Not Run ({0})", dcName);
