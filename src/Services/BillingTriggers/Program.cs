@@ -65,7 +65,7 @@ namespace Dorrevio.Service.BillingTriggers
                 Environment.Exit(1);
             }
 
-            _mConfigName = _opts.ConfigName ?? null;
+            _mConfigName = _opts.ConfigName;
             if (!string.IsNullOrEmpty(_mConfigName) && !File.Exists(_mConfigName))
             {
                 log.Fatal("No such file exists " + _mConfigName);
